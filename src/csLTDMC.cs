@@ -1,0 +1,5 @@
+namespace csLTDMC;
+
+public partial class LTDMC
+{
+}
