@@ -299,8 +299,7 @@ public partial class LTDMC
 
     public static short dmc_set_position_unit(ushort cardNo, ushort axis, double pos) => OnAxis(cardNo, axis, a => a.Position = pos * a.Equiv);
 
-    public static short dmc_set_encoder_unit(ushort cardNo, ushort axis, double encoderValue) =>
-        OnAxis(cardNo, axis, a => a.Position = encoderValue * a.Equiv);
+    public static short dmc_set_encoder_unit(ushort cardNo, ushort axis, double encoderValue) => dmc_set_position_unit(cardNo, axis, encoderValue);
 
     /// <summary>当前速度（脉冲/秒）。</summary>
     public static double dmc_read_current_speed(ushort cardNo, ushort axis) =>
