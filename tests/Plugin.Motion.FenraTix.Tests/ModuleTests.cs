@@ -40,7 +40,9 @@ public class ModuleTests
         var mapper = Host.Create(Host.Dmc, new LTDMC.SimCard()).ErrorMapper;
 
         Assert.Equal("FenraTix", mapper.Vendor);
-        Assert.Equal(MotionErrorCode.ServoAlarm, mapper.Map(LtdmcStatus.CardOrAxisInvalid));
+        Assert.Equal(
+            [MotionErrorCode.ArgumentOutOfRange, MotionErrorCode.CommTimeout, MotionErrorCode.NotConnected, MotionErrorCode.AxisNotConfigured, MotionErrorCode.InvalidState, MotionErrorCode.NotSupported],
+            new short[] { LtdmcStatus.ParameterInvalid, LtdmcStatus.UploadTimeout, LtdmcStatus.NetworkConnectError, LtdmcStatus.CardOrAxisInvalid, LtdmcStatus.FileStateError, LtdmcStatus.NotSupported }.Select(code => mapper.Map(code)));
         Assert.Equal(MotionErrorCode.UnknownDriverError, mapper.Map(77));
         var result = mapper.ToResult(-2002, "从站丢失");
         Assert.Equal((MotionErrorCode.NotConnected, -2002, "从站丢失"), (result.Code, result.RawCode, result.Message));

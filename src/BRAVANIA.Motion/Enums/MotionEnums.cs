@@ -16,6 +16,7 @@ public enum MotionErrorCode
     CommTimeout,
     EmergencyStop,
     NotConnected,
+    NotSupported,
 }
 
 /// <summary>轴状态位。</summary>
