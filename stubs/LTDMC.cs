@@ -41,13 +41,14 @@ public partial class LTDMC
         internal int AdTotal => LocalAd + BusAd;
     }
 
-    /// <summary>一根模拟轴；位置以脉冲计，指令位置与编码器位置一致。</summary>
+    /// <summary>一根模拟轴；位置以脉冲计，编码器位置 = 指令位置 + EncoderOffset（两个计数器各自可设）。</summary>
     internal sealed class SimAxis
     {
         public double Equiv = 1;
         public double MaxSpeed;
         public double Speed;
         public double Position;
+        public double EncoderOffset;
         public double HomePosition;
         public ushort HomeResult;
         public bool Emg;
@@ -59,6 +60,13 @@ public partial class LTDMC
         {
             Start();
             Position = posiMode == 1 ? pulses : Position + pulses;
+        }
+
+        /// <summary>只改指令计数器，编码器计数器不变。</summary>
+        public void SetCommand(double pulses)
+        {
+            EncoderOffset += Position - pulses;
+            Position = pulses;
         }
 
         public void Start()
@@ -272,6 +280,7 @@ public partial class LTDMC
     private static void Home(SimAxis a)
     {
         a.Move(a.HomePosition, 1);
+        a.EncoderOffset = 0;
         a.HomeResult = 1;
     }
 
@@ -290,16 +299,21 @@ public partial class LTDMC
     public static int dmc_get_position(ushort cardNo, ushort axis) =>
         Axis(cardNo, axis) is { } a ? (int)Math.Round(a.Position) : Invalid;
 
-    public static int dmc_get_encoder(ushort cardNo, ushort axis) => dmc_get_position(cardNo, axis);
+    public static int dmc_get_encoder(ushort cardNo, ushort axis) =>
+        Axis(cardNo, axis) is { } a ? (int)Math.Round(a.Position + a.EncoderOffset) : Invalid;
 
-    public static short dmc_get_encoder_unit(ushort cardNo, ushort axis, ref double pos) => Read(Axis(cardNo, axis), a => a.Position / a.Equiv, ref pos);
+    public static short dmc_get_encoder_unit(ushort cardNo, ushort axis, ref double pos) =>
+        Read(Axis(cardNo, axis), a => (a.Position + a.EncoderOffset) / a.Equiv, ref pos);
 
-    public static short dmc_set_position(ushort cardNo, ushort axis, int currentPosition) =>
-        OnAxis(cardNo, axis, a => a.Position = currentPosition);
+    public static short dmc_set_position(ushort cardNo, ushort axis, int currentPosition) => OnAxis(cardNo, axis, a => a.SetCommand(currentPosition));
 
-    public static short dmc_set_position_unit(ushort cardNo, ushort axis, double pos) => OnAxis(cardNo, axis, a => a.Position = pos * a.Equiv);
+    public static short dmc_set_position_unit(ushort cardNo, ushort axis, double pos) => OnAxis(cardNo, axis, a => a.SetCommand(pos * a.Equiv));
 
-    public static short dmc_set_encoder_unit(ushort cardNo, ushort axis, double encoderValue) => dmc_set_position_unit(cardNo, axis, encoderValue);
+    public static short dmc_set_encoder(ushort cardNo, ushort axis, int encoderValue) =>
+        OnAxis(cardNo, axis, a => a.EncoderOffset = encoderValue - a.Position);
+
+    public static short dmc_set_encoder_unit(ushort cardNo, ushort axis, double encoderValue) =>
+        OnAxis(cardNo, axis, a => a.EncoderOffset = encoderValue * a.Equiv - a.Position);
 
     /// <summary>当前速度（脉冲/秒）。</summary>
     public static double dmc_read_current_speed(ushort cardNo, ushort axis) =>

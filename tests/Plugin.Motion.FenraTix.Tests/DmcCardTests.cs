@@ -50,6 +50,8 @@ public class DmcCardTests
         card.AbsMove(0, 10, 0, 50, 500, 500);
         Assert.Equal(0, card.RelMove(0, 2.5, 0, 50, 500, 500));
         Assert.Equal(12.5, Host.Position(card, 0));
+        Assert.Equal(0, card.SetPosition(0, 20));
+        Assert.Equal(20, Host.Position(card, 0));
 
         Assert.Equal(0, card.JogMove(0, 0, -20, 200, 200));
         card.GetAxisDone(0, out int done);
@@ -127,10 +129,10 @@ public class DmcCardTests
 
         var cfg = new AnalogChannelCfg { NeedsConversion = true, ResolutionBits = 12, RangeMin = 0, RangeMax = 10 };
         card.ApplyAnalogCfg([cfg], [cfg]);
-        Assert.Equal(0, card.SetDa(0, 2047.5));
+        Assert.Equal(0, card.SetDa(0, 5));
         card.GetDa(0, out double da);
         card.GetAd(0, out double ad);
-        Assert.Equal((2047.5, 5.0), (da, ad));
+        Assert.Equal((5.0, 5.0), (da, ad));
     }
 
     [Fact]

@@ -41,6 +41,22 @@ public class EcatCardTests
     }
 
     [Fact]
+    public void Initialize_keeps_the_configured_card_number_among_several_cards()
+    {
+        var card = Host.Create(Host.Ecat, Host.EcrCard(), cardId: 1);
+        var second = Host.EcrCard();
+        second.CardNo = 1;
+        second.TypeCode = (uint)FenraTixCardModel.EMC3064;
+        LTDMC.SimCards.Add(second);
+
+        Assert.Equal(0, card.Initialize());
+        Assert.Equal((1, FenraTixCardModel.EMC3064), (card.CardId, ((FenraTixEcatCard)card).DetectedModel));
+
+        LTDMC.SimCards.RemoveAt(1);
+        Assert.Equal(-1, card.Initialize());
+    }
+
+    [Fact]
     public void Axis_params_set_the_card_equivalent_for_unit_moves()
     {
         var card = Start(100);
@@ -59,6 +75,8 @@ public class EcatCardTests
         card.AbsMove(0, 10, 0, 50, 0.1, 0.1);
         Assert.Equal(0, card.RelMove(0, -2.5, 0, 50, 0.1, 0.1));
         Assert.Equal(7.5, Host.Position(card, 0));
+        Assert.Equal(0, card.SetPosition(0, 20));
+        Assert.Equal(20, Host.Position(card, 0));
 
         Assert.Equal(0, card.JogMove(1, 0, 15, 0.1, 0.1));
         card.GetAxisDone(1, out int done);

@@ -197,7 +197,7 @@ public class FenraTixDmcCard(ILogService? logger = null) : IMotionCard, IDisposa
                 OrgLogic = 0,
                 HomeDirection = ap.HomeDirection > 0 ? 1 : 0,
                 HomeVelocity = Math.Max(0.1, ap.HomeVelocityMmPerSec),
-                HomeMode = ap.HomeMode == 0 ? 0 : ResolveDmcHomeMode(ap.HomeMode),
+                HomeMode = ap.HomeMode == 0 ? 0 : Math.Max(0, ResolveDmcHomeMode(ap.HomeMode)),
                 HomeOffsetPulse = ap.HomeOffsetMm * (ap.PulsePerMm > 0 ? ap.PulsePerMm : PulseEquiv),
                 AlarmEnable = ap.AlarmEnable ? 1 : 0,
                 AlarmLogic = ap.AlarmLogic ? 1 : 0,
@@ -266,9 +266,9 @@ public class FenraTixDmcCard(ILogService? logger = null) : IMotionCard, IDisposa
     {
         if (axisParam.ProfileType == VelocityProfileType.SCurve)
         {
-            if (axisParam.MaxJerk > 0 && axisParam.MaxVelocityMmPerSec > 0)
+            if (axisParam.MaxJerk > 0 && axisParam.AccelerationMmPerSec2 > 0)
             {
-                return Math.Max(0, Math.Min(accTime, axisParam.MaxVelocityMmPerSec / axisParam.MaxJerk));
+                return Math.Max(0, Math.Min(accTime, axisParam.AccelerationMmPerSec2 / axisParam.MaxJerk));
             }
             // dmc_set_s_profile 的单位是秒。
             return Math.Max(0, accTime * 0.5);
@@ -366,7 +366,7 @@ public class FenraTixDmcCard(ILogService? logger = null) : IMotionCard, IDisposa
                 decTime,
                 5.0);
             // 配置 S 曲线平滑参数
-            csLTDMC.LTDMC.dmc_set_s_profile(_cardNo, axis, 0, accTime);
+            csLTDMC.LTDMC.dmc_set_s_profile(_cardNo, axis, 0, ResolveSCurveParameter(axisNo < _axisParams.Count ? _axisParams[axisNo] : new AxisParam(), accTime));
             csLTDMC.LTDMC.dmc_set_dec_stop_time(_cardNo, axis, decTime);
 
             short ret = csLTDMC.LTDMC.dmc_vmove(_cardNo, axis, direction);
@@ -788,7 +788,8 @@ public class FenraTixDmcCard(ILogService? logger = null) : IMotionCard, IDisposa
         {
             ushort axis = (ushort)axisNo;
             int pulses = MillimetersToPulses(axisNo, position);
-            return csLTDMC.LTDMC.dmc_set_position(_cardNo, axis, pulses);
+            short ret = csLTDMC.LTDMC.dmc_set_position(_cardNo, axis, pulses);
+            return ret != 0 ? ret : csLTDMC.LTDMC.dmc_set_encoder(_cardNo, axis, pulses);
         }
         catch { return -1; }
     }
@@ -907,7 +908,7 @@ public class FenraTixDmcCard(ILogService? logger = null) : IMotionCard, IDisposa
         {
             double raw = 0;
             short ret = csLTDMC.LTDMC.dmc_get_da_output(_cardNo, (ushort)channel, ref raw);
-            value = raw;
+            value = AnalogScaler.RawToPhysical(raw, channel < _daConfigs.Length ? _daConfigs[channel] : null);
             return ret;
         }
         catch { return -1; }
@@ -918,7 +919,8 @@ public class FenraTixDmcCard(ILogService? logger = null) : IMotionCard, IDisposa
         if (!_initialized) return -1;
         try
         {
-            return csLTDMC.LTDMC.dmc_set_da_output(_cardNo, (ushort)channel, value);
+            AnalogChannelCfg? cfg = channel < _daConfigs.Length ? _daConfigs[channel] : null;
+            return csLTDMC.LTDMC.dmc_set_da_output(_cardNo, (ushort)channel, AnalogScaler.PhysicalToRaw(value, cfg));
         }
         catch { return -1; }
     }

@@ -161,9 +161,13 @@ namespace Plugin.Motion.FenraTix.Drivers
                 {
                     return FailInitialization(-1, "板卡发现（未检测到板卡）");
                 }
-                _cardNo = cardNos[0];
-                DetectedModel = FenraTixCardModelHelper.Parse(cardTypes[0]);
-                _logger?.Info($"板卡型号: {FenraTixCardModelHelper.GetDisplayName(DetectedModel)} (TypeCode=0x{cardTypes[0]:X}), 卡号={_cardNo}");
+                int findIndex = Array.IndexOf(cardNos, _cardNo, 0, cardNum);
+                if (findIndex < 0)
+                {
+                    return FailInitialization(-1, $"板卡发现（卡号 {_cardNo} 未在探测列表中）");
+                }
+                DetectedModel = FenraTixCardModelHelper.Parse(cardTypes[findIndex]);
+                _logger?.Info($"板卡型号: {FenraTixCardModelHelper.GetDisplayName(DetectedModel)} (TypeCode=0x{cardTypes[findIndex]:X}), 卡号={_cardNo}");
 
                 result = ValidateEtherCatConnection(out ushort totalSlaves);
                 if (result != 0) return FailInitialization(result, "EtherCAT连接状态验证");
@@ -507,9 +511,9 @@ namespace Plugin.Motion.FenraTix.Drivers
             // SPara 为 S 段时间（秒），不超过加速时间。
             if (axisParam.ProfileType == VelocityProfileType.SCurve)
             {
-                if (axisParam.MaxJerk > 0d && axisParam.MaxVelocityMmPerSec > 0d)
+                if (axisParam.MaxJerk > 0d && axisParam.AccelerationMmPerSec2 > 0d)
                 {
-                    return Math.Max(0d, Math.Min(accTime, axisParam.MaxVelocityMmPerSec / axisParam.MaxJerk));
+                    return Math.Max(0d, Math.Min(accTime, axisParam.AccelerationMmPerSec2 / axisParam.MaxJerk));
                 }
                 return Math.Max(0d, accTime * 0.5);
             }
@@ -589,7 +593,7 @@ namespace Plugin.Motion.FenraTix.Drivers
 
                 // LTDMC 的 JOG 接口不直接接收速度；必须先下发当前轴的 Profile 参数。
                 csLTDMC.LTDMC.dmc_set_profile_unit(_cardNo, axis, startVelocity, Math.Abs(maxVelocity), accTime, decTime, 0);
-                csLTDMC.LTDMC.dmc_set_s_profile(_cardNo, axis, 0, accTime);
+                csLTDMC.LTDMC.dmc_set_s_profile(_cardNo, axis, 0, ResolveSCurveParameter(axisNo < _axisParams.Count ? _axisParams[axisNo] : new AxisParam(), accTime));
                 // Jog 按键释放时由应用层调用 Stop；这里先确保本次运行使用当前组态的减速度。
                 csLTDMC.LTDMC.dmc_set_dec_stop_time(_cardNo, axis, decTime);
                 short result = csLTDMC.LTDMC.dmc_vmove(_cardNo, axis, dir);
@@ -1171,6 +1175,7 @@ namespace Plugin.Motion.FenraTix.Drivers
             {
                 ushort axis = (ushort)axisNo;
                 short result = csLTDMC.LTDMC.dmc_set_position_unit(_cardNo, axis, position);
+                if (result == 0) result = csLTDMC.LTDMC.dmc_set_encoder_unit(_cardNo, axis, position);
                 if (result == 0) SetLocalControlMode(axisNo, MotionCtrlMode.Pulse);
                 return result;
             }
