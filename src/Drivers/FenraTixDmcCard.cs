@@ -351,9 +351,9 @@ public class FenraTixDmcCard(ILogService? logger = null) : IMotionCard, IDisposa
             ushort axis = (ushort)axisNo;
             // 雷赛 dmc_vmove 方向：0=负向，非0=正向
             ushort direction = maxVelocity >= 0 ? (ushort)1 : (ushort)0;
-            double cliVel = Math.Abs(maxVelocity);
-            double accTime = acceleration > 0 ? cliVel / acceleration : DefaultAccTime;
-            double decTime = deceleration > 0 ? cliVel / deceleration : accTime;
+            double maxAbsVelocity = Math.Abs(maxVelocity);
+            double accTime = acceleration > 0 ? maxAbsVelocity / acceleration : DefaultAccTime;
+            double decTime = deceleration > 0 ? maxAbsVelocity / deceleration : accTime;
             _logger?.Debug($"[FenraTix] 轴{axisNo} JOG运动, 方向={direction}, 速度={maxVelocity}mm/s");
 
             double jogPulseEquiv = ResolvePulsePerMm(axisNo);
@@ -361,7 +361,7 @@ public class FenraTixDmcCard(ILogService? logger = null) : IMotionCard, IDisposa
                 _cardNo,
                 axis,
                 startVelocity * jogPulseEquiv,
-                cliVel * jogPulseEquiv,
+                maxAbsVelocity * jogPulseEquiv,
                 accTime,
                 decTime,
                 5.0);

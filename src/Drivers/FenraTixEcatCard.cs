@@ -435,8 +435,8 @@ namespace Plugin.Motion.FenraTix.Drivers
                 double homeCreepRatio = 0.1;
                 double homeCreep = Math.Max(0.1, p.HomeVelocityMmPerSec * homeCreepRatio);
                 double homeRate = Math.Max(homeCreep, p.HomeVelocityMmPerSec);
-                double homeAccTimeMs = p.AccelerationMmPerSec2 > 0 ? p.AccelerationMmPerSec2 : DefaultAccTime;
-                double homeDecTimeMs = p.DecelerationMmPerSec2 > 0 ? p.DecelerationMmPerSec2 : homeAccTimeMs;
+                double homeAccTime = p.AccelerationMmPerSec2 > 0 ? p.AccelerationMmPerSec2 : DefaultAccTime;
+                double homeDecTime = p.DecelerationMmPerSec2 > 0 ? p.DecelerationMmPerSec2 : homeAccTime;
                 ushort homeDir = p.HomeDirection >= 0 ? (ushort)1 : (ushort)0;
                 int ecatHomeMode = ResolveEcatHomeMode(p.HomeMode, p.HomeDirection);
                 if (ecatHomeMode < 0)
@@ -458,10 +458,10 @@ namespace Plugin.Motion.FenraTix.Drivers
                     ["dmc_set_alm_mode"] = csLTDMC.LTDMC.dmc_set_alm_mode(_cardNo, axis, alarmIoEn, alarmLogic, 0),
                     ["dmc_set_el_mode"] = csLTDMC.LTDMC.dmc_set_el_mode(_cardNo, axis, hardLimitEn, hardLimitLogic, 0),
                     ["dmc_set_softlimit_unit"] = csLTDMC.LTDMC.dmc_set_softlimit_unit(_cardNo, axis, softLimitEn, 0, 0, p.SoftLimitNegativeMm, p.SoftLimitPositiveMm),
-                    ["dmc_set_dec_stop_time"] = csLTDMC.LTDMC.dmc_set_dec_stop_time(_cardNo, axis, homeDecTimeMs),
+                    ["dmc_set_dec_stop_time"] = csLTDMC.LTDMC.dmc_set_dec_stop_time(_cardNo, axis, homeDecTime),
                     ["nmc_set_offset_pos"] = csLTDMC.LTDMC.nmc_set_offset_pos(_cardNo, axis, p.HomeOffsetMm),
                     ["nmc_set_home_profile"] = csLTDMC.LTDMC.nmc_set_home_profile(_cardNo, axis,
-                        (ushort)ecatHomeMode, homeCreep, homeRate, homeAccTimeMs, homeDecTimeMs, p.HomeOffsetMm)
+                        (ushort)ecatHomeMode, homeCreep, homeRate, homeAccTime, homeDecTime, p.HomeOffsetMm)
                 };
 
                 var failed = results.Where(x => x.Value != 0).ToArray();
@@ -479,11 +479,11 @@ namespace Plugin.Motion.FenraTix.Drivers
 
         private void ConfigureProfile(ushort axis, AxisParam axisParam, double startVelocity, double maxVelocity, double acceleration, double deceleration)
         {
-            double sRate = Math.Abs(maxVelocity);
+            double velocity = Math.Abs(maxVelocity);
             double accTime = acceleration > 0 ? acceleration : DefaultAccTime;
             double decTime = deceleration > 0 ? deceleration : accTime;
 
-            short unitRet = csLTDMC.LTDMC.dmc_set_profile_unit(_cardNo, axis, startVelocity, sRate, accTime, decTime, 0);
+            short unitRet = csLTDMC.LTDMC.dmc_set_profile_unit(_cardNo, axis, startVelocity, velocity, accTime, decTime, 0);
             if (unitRet != 0)
             {
                 _logger?.Warn("[FenraTix_ECAT] dmc_set_profile_unit 失败: " + FenraTixError.Format(unitRet, "ECAT"));
@@ -682,13 +682,13 @@ namespace Plugin.Motion.FenraTix.Drivers
                 double? acceleration = request.Velocity.Acceleration;
                 double? deceleration = request.Velocity.Deceleration ?? acceleration;
 
-                double crdAcc = Math.Abs(maxVelocity);
+                double crdMaxVelocity = Math.Abs(maxVelocity);
                 double crdAccTime = (acceleration is > 0 ? acceleration.Value : DefaultAccTime);
                 double crdDecTime = (deceleration is > 0 ? deceleration.Value : crdAccTime);
 
                 _logger?.Debug($"[FenraTix_ECAT] 直线插补: Crd={crdNum}, 轴=[{string.Join(",", axes)}], 位置=[{string.Join(",", targetPositions)}], 速度={maxVelocity}mm/s");
 
-                short result = csLTDMC.LTDMC.dmc_set_vector_profile_unit(_cardNo, crdNum, minVelocity, crdAcc, crdAccTime, crdDecTime, 0);
+                short result = csLTDMC.LTDMC.dmc_set_vector_profile_unit(_cardNo, crdNum, minVelocity, crdMaxVelocity, crdAccTime, crdDecTime, 0);
                 if (result != 0)
                 {
                     _logger?.Warn("[FenraTix_ECAT] dmc_set_vector_profile_unit 失败: " + FenraTixError.Format(result, "ECAT"));
@@ -735,12 +735,12 @@ namespace Plugin.Motion.FenraTix.Drivers
             {
                 ushort crdNum = 0;
                 ushort[] axisNumbers = axisNos.Select(axis => (ushort)axis).ToArray();
-                double crdAcc = Math.Abs(maxVelocity);
+                double crdMaxVelocity = Math.Abs(maxVelocity);
                 double crdAccTime = acceleration is > 0 ? acceleration.Value : DefaultAccTime;
                 double crdDecTime = deceleration is > 0 ? deceleration.Value : crdAccTime;
 
                 _logger?.Debug($"[FenraTix_ECAT] 多轴{(posiMode == 1 ? "绝对" : "相对")}PTP: Crd={crdNum}, 轴=[{string.Join(",", axisNos)}], 目标/距离=[{string.Join(",", positionsOrDistances)}], 速度={maxVelocity}mm/s");
-                short result = csLTDMC.LTDMC.dmc_set_vector_profile_unit(_cardNo, crdNum, minVelocity, crdAcc, crdAccTime, crdDecTime, 0);
+                short result = csLTDMC.LTDMC.dmc_set_vector_profile_unit(_cardNo, crdNum, minVelocity, crdMaxVelocity, crdAccTime, crdDecTime, 0);
                 if (result != 0)
                 {
                     _logger?.Warn("[FenraTix_ECAT] dmc_set_vector_profile_unit 失败: " + FenraTixError.Format(result, "ECAT"));
@@ -781,21 +781,21 @@ namespace Plugin.Motion.FenraTix.Drivers
                 double minVelocity = request.Velocity.MinVelocity.GetValueOrDefault();
                 double? acceleration = request.Velocity.Acceleration;
                 double? deceleration = request.Velocity.Deceleration ?? acceleration;
-                double crdAcc = Math.Abs(maxVelocity);
+                double crdMaxVelocity = Math.Abs(maxVelocity);
                 double crdAccTime = (acceleration is > 0 ? acceleration.Value : DefaultAccTime);
                 double crdDecTime = (deceleration is > 0 ? deceleration.Value : crdAccTime);
-                ushort circle = (ushort)(request.Clockwise ? 1 : 0);
+                ushort arcDir = (ushort)(request.Clockwise ? 1 : 0);
 
                 _logger?.Debug($"[FenraTix_ECAT] 圆弧插补: Crd={crdNum}, 轴=[{axisX},{axisY}], 终点=({request.EndX},{request.EndY}), 圆心=({request.CenterX},{request.CenterY}), 方向={(request.Clockwise ? "CW" : "CCW")}, 速度={maxVelocity}mm/s");
 
-                short result = csLTDMC.LTDMC.dmc_set_vector_profile_unit(_cardNo, crdNum, minVelocity, crdAcc, crdAccTime, crdDecTime, 0);
+                short result = csLTDMC.LTDMC.dmc_set_vector_profile_unit(_cardNo, crdNum, minVelocity, crdMaxVelocity, crdAccTime, crdDecTime, 0);
                 if (result != 0)
                 {
                     _logger?.Warn("[FenraTix_ECAT] dmc_set_vector_profile_unit 失败: " + FenraTixError.Format(result, "ECAT"));
                     return result;
                 }
 
-                result = csLTDMC.LTDMC.dmc_arc_move_center_unit(_cardNo, crdNum, (ushort)axisNumbers.Length, axisNumbers, targetPos, center, circle, 0, 1);
+                result = csLTDMC.LTDMC.dmc_arc_move_center_unit(_cardNo, crdNum, (ushort)axisNumbers.Length, axisNumbers, targetPos, center, arcDir, 0, 1);
                 if (result != 0)
                 {
                     _logger?.Warn("[FenraTix_ECAT] dmc_arc_move_center_unit 失败: " + FenraTixError.Format(result, "ECAT"));
