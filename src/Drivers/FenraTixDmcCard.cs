@@ -107,11 +107,10 @@ public class FenraTixDmcCard(ILogService? logger = null) : IMotionCard, IDisposa
             }
 
             // 查找匹配的板卡号并获取型号类型
-            ushort actualCardNo = _cardNo;
             int findIndex = -1;
             for (int i = 0; i < cardNum; i++)
             {
-                if (cardIds[i] == actualCardNo)
+                if (cardIds[i] == _cardNo)
                 {
                     findIndex = i;
                     break;
@@ -120,8 +119,8 @@ public class FenraTixDmcCard(ILogService? logger = null) : IMotionCard, IDisposa
 
             if (findIndex < 0)
             {
-                string allIds = string.Join(", ", Enumerable.Range(0, (int)cardNum).Select(i => cardIds[i].ToString()));
-                _logger?.Error($"雷赛板卡号 {actualCardNo} 未在探测列表中（检测到：{allIds}），拒绝初始化。");
+                string allIds = string.Join(", ", Enumerable.Range(0, cardNum).Select(i => cardIds[i].ToString()));
+                _logger?.Error($"雷赛板卡号 {_cardNo} 未在探测列表中（检测到：{allIds}），拒绝初始化。");
                 return -1;
             }
 
@@ -333,8 +332,7 @@ public class FenraTixDmcCard(ILogService? logger = null) : IMotionCard, IDisposa
                 };
             ConfigureProfile(axis, axisParam, startVelocity, maxVelocity, acceleration, deceleration);
             int pulses = MillimetersToPulses(axisNo, distance);
-            short ret = csLTDMC.LTDMC.dmc_pmove(_cardNo, axis, pulses, 0);
-            return ret;
+            return csLTDMC.LTDMC.dmc_pmove(_cardNo, axis, pulses, 0);
         }
         catch (Exception ex)
         {
@@ -369,8 +367,7 @@ public class FenraTixDmcCard(ILogService? logger = null) : IMotionCard, IDisposa
             csLTDMC.LTDMC.dmc_set_s_profile(_cardNo, axis, 0, ResolveSCurveParameter(axisNo < _axisParams.Count ? _axisParams[axisNo] : new AxisParam(), accTime));
             csLTDMC.LTDMC.dmc_set_dec_stop_time(_cardNo, axis, decTime);
 
-            short ret = csLTDMC.LTDMC.dmc_vmove(_cardNo, axis, direction);
-            return ret;
+            return csLTDMC.LTDMC.dmc_vmove(_cardNo, axis, direction);
         }
         catch (Exception ex)
         {

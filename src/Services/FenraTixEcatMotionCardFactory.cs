@@ -29,7 +29,6 @@ internal sealed class FenraTixEcatMotionCardFactory : IMotionCardFactory
     /// <inheritdoc />
     public IMotionCard CreateCard(int cardId = 0, string? ipAddress = null)
     {
-        var card = new FenraTixEcatCard((ushort)Math.Clamp(cardId, 0, ushort.MaxValue), ipAddress, _logger);
-        return card;
+        return new FenraTixEcatCard((ushort)Math.Clamp(cardId, 0, ushort.MaxValue), ipAddress, _logger);
     }
 }

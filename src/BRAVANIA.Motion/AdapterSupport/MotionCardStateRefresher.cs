@@ -62,7 +62,7 @@ internal static class MotionCardStateRefresher
 
         // ── 运动状态 ──
         if (card.GetAxisStatus(axisNo, out var sts) == 0)
-            state.Status = (Enums.MotionStatus)(normalizer is not null ? (int)normalizer.NormalizeAxisStatus(axisNo, sts) : sts);
+            state.Status = normalizer is not null ? normalizer.NormalizeAxisStatus(axisNo, sts) : (Enums.MotionStatus)sts;
 
         // ── 是否正在运动 ──
         if (card.GetAxisDone(axisNo, out var done) == 0)
