@@ -823,12 +823,12 @@ namespace Plugin.Motion.FenraTix.Drivers
             bool positive = direction > 0;
             return mode switch
             {
-                1 => positive ? 23 : 27,
-                2 => positive ? 7 : 11,
-                3 => positive ? 7 : 11,
-                4 => positive ? 34 : 33,
-                6 => positive ? 18 : 17,
-                7 => positive ? 2 : 1,
+                (int)HomingMode.FoundHomeAndLimit => positive ? 23 : 27,
+                (int)HomingMode.HomePinAndLimit => positive ? 7 : 11,
+                (int)HomingMode.Limit => positive ? 7 : 11,
+                (int)HomingMode.HomeSignal => positive ? 34 : 33,
+                (int)HomingMode.Z_HomePin_Trigger => positive ? 18 : 17,
+                (int)HomingMode.LimitNhomeNz => positive ? 2 : 1,
                 0 => 35,
                 _ => -1,
             };
