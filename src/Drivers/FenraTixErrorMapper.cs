@@ -1,15 +1,15 @@
 using BRAVANIA.Motion.AdapterSupport;
- using BRAVANIA.Motion.Enums;
- 
- namespace Plugin.Motion.FenraTix.Drivers;
- 
- internal sealed class FenraTixErrorMapper : MotionErrorMapperBase
- {
-     public override string Vendor => "FenraTix";
- 
-     /// <param name="rawCode">DMC_ERROR 编码或 App 层负值 SDK 码。</param>
-     public override MotionErrorCode Map(int rawCode) => rawCode switch
-     {
+using BRAVANIA.Motion.Enums;
+
+namespace Plugin.Motion.FenraTix.Drivers;
+
+internal sealed class FenraTixErrorMapper : MotionErrorMapperBase
+{
+    public override string Vendor => "FenraTix";
+
+    /// <param name="rawCode">DMC_ERROR 编码或 App 层负值 SDK 码。</param>
+    public override MotionErrorCode Map(int rawCode) => rawCode switch
+    {
         0     => MotionErrorCode.Success,
         1     => MotionErrorCode.UnknownDriverError,
         2     => MotionErrorCode.ArgumentOutOfRange,
