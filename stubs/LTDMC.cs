@@ -49,6 +49,13 @@ public partial class LTDMC
         public double Speed;
         public double Position;
         public double EncoderOffset;
+
+        /// <summary>编码器计数器；设它只改偏移，指令计数器不变。</summary>
+        public double Encoder
+        {
+            get => Position + EncoderOffset;
+            set => EncoderOffset = value - Position;
+        }
         public double HomePosition;
         public ushort HomeResult;
         public bool Emg;
@@ -300,20 +307,20 @@ public partial class LTDMC
         Axis(cardNo, axis) is { } a ? (int)Math.Round(a.Position) : Invalid;
 
     public static int dmc_get_encoder(ushort cardNo, ushort axis) =>
-        Axis(cardNo, axis) is { } a ? (int)Math.Round(a.Position + a.EncoderOffset) : Invalid;
+        Axis(cardNo, axis) is { } a ? (int)Math.Round(a.Encoder) : Invalid;
 
     public static short dmc_get_encoder_unit(ushort cardNo, ushort axis, ref double pos) =>
-        Read(Axis(cardNo, axis), a => (a.Position + a.EncoderOffset) / a.Equiv, ref pos);
+        Read(Axis(cardNo, axis), a => a.Encoder / a.Equiv, ref pos);
 
     public static short dmc_set_position(ushort cardNo, ushort axis, int currentPosition) => OnAxis(cardNo, axis, a => a.SetCommand(currentPosition));
 
     public static short dmc_set_position_unit(ushort cardNo, ushort axis, double pos) => OnAxis(cardNo, axis, a => a.SetCommand(pos * a.Equiv));
 
     public static short dmc_set_encoder(ushort cardNo, ushort axis, int encoderValue) =>
-        OnAxis(cardNo, axis, a => a.EncoderOffset = encoderValue - a.Position);
+        OnAxis(cardNo, axis, a => a.Encoder = encoderValue);
 
     public static short dmc_set_encoder_unit(ushort cardNo, ushort axis, double encoderValue) =>
-        OnAxis(cardNo, axis, a => a.EncoderOffset = encoderValue * a.Equiv - a.Position);
+        OnAxis(cardNo, axis, a => a.Encoder = encoderValue * a.Equiv);
 
     /// <summary>当前速度（脉冲/秒）。</summary>
     public static double dmc_read_current_speed(ushort cardNo, ushort axis) =>
